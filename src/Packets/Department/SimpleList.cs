@@ -43,13 +43,15 @@ namespace Moonlit.WechatWork.Packets.Department
         }
 
         /// <summary>
-        /// Properties have no JsonPropertyName, so they bind by exact name under default
-        /// case-sensitive options.
+        /// Each property names its JSON field, as the server writes them in lower case.
         /// </summary>
         public class DepartmentIdClass
         {
+            [JsonPropertyName("id")]
             public int Id { get; set; }
+            [JsonPropertyName("parentid")]
             public int ParentId { get; set; }
+            [JsonPropertyName("order")]
             public int Order { get; set; }
         }
     }

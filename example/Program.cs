@@ -1,0 +1,56 @@
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Moonlit.WechatWork;
+using Moonlit.WechatWork.Packets;
+using Moonlit.WechatWork.Packets.Department;
+using Moonlit.WechatWork.Packets.Message;
+using Moonlit.WechatWork.Stubs;
+using Moonlit.WechatWork.Utility;
+using System;
+
+// The stand-in server answers in place of the WeChat Work host.
+var server = new WechatWorkServer();
+server.AddCorp("ww-example-corp", "example-secret");
+server.AddDepartment(1, 0, 100000000);
+server.AddDepartment(2, 1, 99999000);
+server.AddDepartment(3, 2, 99998000);
+server.AddDepartment(4, 1, 99997000);
+
+var services = new ServiceCollection();
+services.AddLogging(b => b.AddSimpleConsole(o => o.SingleLine = true).AddFilter("System.Net.Http", LogLevel.Warning));
+services.AddWechatWork();
+services.ConfigureHttpClientDefaults(b => b.ConfigurePrimaryHttpMessageHandler(() => server));
+
+using var provider = services.BuildServiceProvider();
+using var scope = provider.CreateScope();
+var client = scope.ServiceProvider.GetRequiredService<IWorkClientFactory>().CreateWorkClient("ww-example-corp", "example-secret");
+
+var token = await client.Execute(new GetTokenRequest());
+token.Validate();
+Console.WriteLine($"Access token lifetime: {token.ExpiresIn} seconds");
+
+var all = await client.Execute(new DepartmentSimpleListRequest());
+all.Validate();
+Console.WriteLine("All departments:");
+foreach (var department in all.DepartmentId)
+{
+    Console.WriteLine($"  id {department.Id}, parent {department.ParentId}, order {department.Order}");
+}
+
+var underTwo = await client.Execute(new DepartmentSimpleListRequest() { Id = 2 });
+underTwo.Validate();
+Console.WriteLine("Department 2 and those below it:");
+foreach (var department in underTwo.DepartmentId)
+{
+    Console.WriteLine($"  id {department.Id}, parent {department.ParentId}, order {department.Order}");
+}
+
+var send = await client.Execute(new MessageSendRequest()
+{
+    ToUsers = ["zhangsan", "lisi"],
+    Msgtype = MessageSendRequest.MSG_TYPE_TEXT,
+    Agentid = 1000002,
+    Text = new MessageSendRequest.TextContent() { Content = "Hello from the example" }
+});
+send.Validate();
+Console.WriteLine($"Message sent: errcode {send.ErrorCode}, errmsg {send.ErrorMessage}");
