@@ -7,6 +7,7 @@ using Moonlit.WechatWork.Packets.Message;
 using Moonlit.WechatWork.Stubs;
 using Moonlit.WechatWork.Utility;
 using System;
+using System.Threading.Tasks;
 
 // The stand-in server answers in place of the WeChat Work host.
 var server = new WechatWorkServer();
@@ -29,21 +30,8 @@ var token = await client.Execute(new GetTokenRequest());
 token.Validate();
 Console.WriteLine($"Access token lifetime: {token.ExpiresIn} seconds");
 
-var all = await client.Execute(new DepartmentSimpleListRequest());
-all.Validate();
-Console.WriteLine("All departments:");
-foreach (var department in all.DepartmentId)
-{
-    Console.WriteLine($"  id {department.Id}, parent {department.ParentId}, order {department.Order}");
-}
-
-var underTwo = await client.Execute(new DepartmentSimpleListRequest() { Id = 2 });
-underTwo.Validate();
-Console.WriteLine("Department 2 and those below it:");
-foreach (var department in underTwo.DepartmentId)
-{
-    Console.WriteLine($"  id {department.Id}, parent {department.ParentId}, order {department.Order}");
-}
+await ListDepartments("All departments:", new DepartmentSimpleListRequest());
+await ListDepartments("Department 2 and those below it:", new DepartmentSimpleListRequest() { Id = 2 });
 
 var send = await client.Execute(new MessageSendRequest()
 {
@@ -54,3 +42,14 @@ var send = await client.Execute(new MessageSendRequest()
 });
 send.Validate();
 Console.WriteLine($"Message sent: errcode {send.ErrorCode}, errmsg {send.ErrorMessage}");
+
+async Task ListDepartments(string title, DepartmentSimpleListRequest request)
+{
+    var response = await client.Execute(request);
+    response.Validate();
+    Console.WriteLine(title);
+    foreach (var department in response.DepartmentId)
+    {
+        Console.WriteLine($"  id {department.Id}, parent {department.ParentId}, order {department.Order}");
+    }
+}
