@@ -3,7 +3,8 @@ using System.Threading.Tasks;
 namespace Moonlit.WechatWork
 {
     /// <summary>
-    /// Token cache keyed by corp id; Get returns null when missing or expired.
+    /// Token cache keyed by the client's token key (corp id and a hash of the secret); Get returns
+    /// null when missing or expired.
     /// </summary>
     public interface IAccessTokenStore
     {

@@ -1,5 +1,7 @@
 using System;
 using System.Net.Http;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Http;
@@ -7,12 +9,14 @@ using Microsoft.Extensions.Http;
 namespace Moonlit.WechatWork
 {
     /// <summary>
-    /// One client per corp id and secret; tokens are shared through the store keyed by corp id.
+    /// One client per corp id and secret; tokens are shared through the store keyed by corp id and
+    /// a hash of the secret, as each app of a corp has its own secret and token.
     /// </summary>
     public class WorkClient
     {
         private string _corpId;
         private readonly string _secret;
+        private readonly string _tokenKey;
         private readonly IAccessTokenStore _accessTokenStore;
         private readonly ILogger _logger;
         private readonly IHttpClientFactory _httpClientFactory;
@@ -34,7 +38,7 @@ namespace Moonlit.WechatWork
 
             if (request is IAppAccessTokenRequest appAccessTokenRequest)
             {
-                var token = await _accessTokenStore.GetAccessTokenAsync(_corpId);
+                var token = await _accessTokenStore.GetAccessTokenAsync(_tokenKey);
                 // The store already subtracts the margin, so a positive ExpireIn here leaves at
                 // least ten minutes.
                 if (token == null || token.ExpireIn <= 0)
@@ -72,7 +76,7 @@ namespace Moonlit.WechatWork
             var tokenReq = new Packets.GetTokenRequest() { Corpid = _corpId, CorpSecret = _secret };
             var tokenRes = await Execute(tokenReq);
             // Stored lifetime is cut by 600 seconds: expires_in 7200 is kept as 6600.
-            await _accessTokenStore.SetAccessTokenAsync(_corpId, tokenRes.Token, tokenRes.ExpiresIn - 600);  // 增加10分钟的容错时间，以防获取AccessToken和请求发送的时间差导致的麻烦
+            await _accessTokenStore.SetAccessTokenAsync(_tokenKey, tokenRes.Token, tokenRes.ExpiresIn - 600);  // 增加10分钟的容错时间，以防获取AccessToken和请求发送的时间差导致的麻烦
             // The returned ExpireIn is the full server lifetime, without the margin.
             return new AccessToken() { Token = tokenRes.Token, ExpireIn = tokenRes.ExpiresIn };
         }
@@ -81,6 +85,7 @@ namespace Moonlit.WechatWork
         {
             _corpId = corpId;
             _secret = secret;
+            _tokenKey = corpId + ":" + Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(secret ?? "")));
             _accessTokenStore = accessTokenStore;
             _logger = logger;
             _httpClientFactory = httpClientFactory;

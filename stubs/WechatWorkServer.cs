@@ -20,7 +20,7 @@ namespace Moonlit.WechatWork.Stubs
 
         private record Department(int Id, int ParentId, int Order);
 
-        private readonly Dictionary<string, string> _secrets = new();
+        private readonly Dictionary<string, HashSet<string>> _secrets = new();
         private readonly Dictionary<string, DateTime> _tokenExpiries = new();
         private readonly List<Department> _departments = new();
 
@@ -28,9 +28,13 @@ namespace Moonlit.WechatWork.Stubs
 
         public int TokensIssued { get; private set; }
 
+        /// <summary>
+        /// Adds an app's secret to the corp; a corp may hold several apps.
+        /// </summary>
         public void AddCorp(string corpId, string secret)
         {
-            _secrets[corpId] = secret;
+            _secrets.TryAdd(corpId, new HashSet<string>());
+            _secrets[corpId].Add(secret);
         }
 
         /// <summary>
@@ -76,7 +80,7 @@ namespace Moonlit.WechatWork.Stubs
             {
                 return Error(40013, "invalid corpid");
             }
-            if (secret != expected)
+            if (!expected.Contains(secret))
             {
                 return Error(40001, "invalid corpsecret");
             }

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 namespace Moonlit.WechatWork.Utility
 {
     /// <summary>
-    /// In-process token cache keyed by corp id; all access is under one lock.
+    /// In-process token cache keyed by the client's token key; all access is under one lock.
     /// </summary>
     public class MemoryAccessTokenStore : IAccessTokenStore
     {
@@ -41,7 +41,7 @@ namespace Moonlit.WechatWork.Utility
 
         private static string CreateCacheKey(string appId)
         {
-            // A null corp id is mapped to the same key as an empty one.
+            // A null key is mapped to the same key as an empty one.
             return appId ?? "";
         }
 

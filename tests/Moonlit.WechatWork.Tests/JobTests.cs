@@ -99,14 +99,18 @@ namespace Moonlit.WechatWork.Tests
         }
 
         [Fact]
-        public async Task TokenIsReusedWithinScope()
+        public async Task TokenIsReusedPerAppWithinScope()
         {
             var client = CreateClient();
+            _server.AddCorp(CorpId, "other-app-secret");
+            var otherApp = _scope.ServiceProvider.GetRequiredService<IWorkClientFactory>().CreateWorkClient(CorpId, "other-app-secret");
 
             await client.Execute(new DepartmentSimpleListRequest());
             await client.Execute(new DepartmentSimpleListRequest());
+            await otherApp.Execute(new DepartmentSimpleListRequest());
+            await client.Execute(new DepartmentSimpleListRequest());
 
-            Assert.Equal(1, _server.TokensIssued);
+            Assert.Equal(2, _server.TokensIssued);
         }
 
         [Fact]
@@ -120,7 +124,7 @@ namespace Moonlit.WechatWork.Tests
             first.Validate();
             second.Validate();
             var store = Assert.IsType<DictionaryTokenStore>(_scope.ServiceProvider.GetRequiredService<IAccessTokenStore>());
-            Assert.Equal(6600, store.Tokens[CorpId].ExpireIn);
+            Assert.Equal(6600, Assert.Single(store.Tokens).Value.ExpireIn);
             Assert.Equal(1, _server.TokensIssued);
         }
 
@@ -130,8 +134,8 @@ namespace Moonlit.WechatWork.Tests
             var client = CreateClient();
 
             var token = await client.Execute(new GetTokenRequest());
-            await client.Execute(NewMessage("logged text"));
-            var sendToken = await _scope.ServiceProvider.GetRequiredService<IAccessTokenStore>().GetAccessTokenAsync(CorpId);
+            IAppAccessTokenRequest send = NewMessage("logged text");
+            await client.Execute((MessageSendRequest)send);
 
             var log = string.Join("\n", _log.Lines);
             Assert.Contains("GET https://qyapi.weixin.qq.com/cgi-bin/gettoken", log);
@@ -139,7 +143,7 @@ namespace Moonlit.WechatWork.Tests
             Assert.Contains("\"content\":\"logged text\"", log);
             Assert.Contains("\"expires_in\":7200", log);
             Assert.DoesNotContain(token.Token, log);
-            Assert.DoesNotContain(sendToken.Token, log);
+            Assert.DoesNotContain(send.AccessToken, log);
             Assert.DoesNotContain(Secret, log);
         }
 
