@@ -134,8 +134,8 @@ namespace Moonlit.WechatWork.Tests
             var client = CreateClient();
 
             var token = await client.Execute(new GetTokenRequest());
-            IAppAccessTokenRequest send = NewMessage("logged text");
-            await client.Execute((MessageSendRequest)send);
+            var send = NewMessage("logged text");
+            await client.Execute(send);
 
             var log = string.Join("\n", _log.Lines);
             Assert.Contains("GET https://qyapi.weixin.qq.com/cgi-bin/gettoken", log);
@@ -143,7 +143,7 @@ namespace Moonlit.WechatWork.Tests
             Assert.Contains("\"content\":\"logged text\"", log);
             Assert.Contains("\"expires_in\":7200", log);
             Assert.DoesNotContain(token.Token, log);
-            Assert.DoesNotContain(send.AccessToken, log);
+            Assert.DoesNotContain(((IAppAccessTokenRequest)send).AccessToken, log);
             Assert.DoesNotContain(Secret, log);
         }
 
