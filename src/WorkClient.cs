@@ -61,7 +61,7 @@ namespace Moonlit.WechatWork
                 }
                 else
                 {
-                    throw new MoonlitFaultException("企业微信中HttpMethod不为Get的请求必须实现 IDataRequest 接口"); ;
+                    throw new MoonlitFaultException("企业微信中HttpMethod不为Get的请求必须实现 IDataRequest 接口");
                 }
             }
 
