@@ -13,7 +13,7 @@ namespace Moonlit.WechatWork.Utility
         {
             var cacheKey = CreateCacheKey(corpid);
             // The body does not await, so lock is allowed; the method completes synchronously.
-            lock (Locker)
+            lock (_locker)
             {
                 if (!_accessTokens.TryGetValue(cacheKey, out var accessToken))
                 {
@@ -48,7 +48,7 @@ namespace Moonlit.WechatWork.Utility
         public async Task SetAccessTokenAsync(string appId, string accessToken, int expiresIn)
         {
             string cacheKey = CreateCacheKey(appId);
-            lock (Locker)
+            lock (_locker)
             {
 #pragma warning disable CS8419 // 已省略在实现可为空接口支持，但在该接口中没有为实现可为空接口支持声明属性
                 _accessTokens[cacheKey] = new AccessToken
@@ -67,6 +67,6 @@ namespace Moonlit.WechatWork.Utility
 
         private readonly Dictionary<string, DateTime> _expireTimes = new ();
 
-        private object Locker = new object();
+        private object _locker = new object();
     }
 }
