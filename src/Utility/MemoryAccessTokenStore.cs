@@ -39,15 +39,15 @@ namespace Moonlit.WechatWork.Utility
             }
         }
 
-        private static string CreateCacheKey(string appId)
+        private static string CreateCacheKey(string corpid)
         {
             // A null key is mapped to the same key as an empty one.
-            return appId ?? "";
+            return corpid ?? "";
         }
 
-        public async Task SetAccessTokenAsync(string appId, string accessToken, int expiresIn)
+        public async Task SetAccessTokenAsync(string corpid, string accessToken, int expiresIn)
         {
-            string cacheKey = CreateCacheKey(appId);
+            string cacheKey = CreateCacheKey(corpid);
             lock (_locker)
             {
 #pragma warning disable CS8419 // 已省略在实现可为空接口支持，但在该接口中没有为实现可为空接口支持声明属性
