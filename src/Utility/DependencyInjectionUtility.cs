@@ -14,14 +14,14 @@ namespace Moonlit.WechatWork.Utility
             services.AddHttpClient(Constants.HttpClientName)
                 .AddHttpMessageHandler<LoggingHandler>();
 
-            var mpBuilder = new WorkBuilder()
+            var workBuilder = new WorkBuilder()
             {
                 Services = services
             };
             if (configure != null)
             {
                 // Runs before the TryAdd calls below, so stores chosen here take precedence.
-                configure(mpBuilder);
+                configure(workBuilder);
             }
 
             // Registers the default factory; harmless after the named client already added it.

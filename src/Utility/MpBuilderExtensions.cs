@@ -10,10 +10,10 @@ namespace Moonlit.WechatWork.Utility
         /// Replace swaps the first IAccessTokenStore registration for T, scoped; the TryAdd that
         /// follows then adds nothing.
         /// </summary>
-        public static IWorkBuilder AddAccessTokenStore<T>(this IWorkBuilder mpBuilder) where T : class, IAccessTokenStore
+        public static IWorkBuilder AddAccessTokenStore<T>(this IWorkBuilder workBuilder) where T : class, IAccessTokenStore
         {
-            mpBuilder.Services.Replace(ServiceDescriptor.Scoped<IAccessTokenStore, T>());
-            return mpBuilder;
+            workBuilder.Services.Replace(ServiceDescriptor.Scoped<IAccessTokenStore, T>());
+            return workBuilder;
         }
     }
 }
